@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using SERP.Framework.Business;
 using SERP.Framework.Cache;
 using SERP.Framework.Common;
-using SERP.Framework.Common.Exceptions;
 using SERP.Framework.DB.Extensions;
 using SERP.Framework.Entities;
 using SERP.Identity.Business.Services;
@@ -494,7 +493,7 @@ namespace Narwhal.Fe.InfrastructureMvc.Business.Authentication
                 {
                     // A term matches case-insensitively in the user name, or in the name, email or
                     // profile when that field is not blank.
-                    predicateOr = predicateOr.Or<IdmUser>((s => s.UserName.ToLower().Contains(txt.ToLower()) ||
+                    predicateOr = predicateOr.Or((s => s.UserName.ToLower().Contains(txt.ToLower()) ||
                                         (!string.IsNullOrWhiteSpace(s.Name) && s.Name.ToLower().Contains(txt.ToLower())) ||
                                         (!string.IsNullOrWhiteSpace(s.Email) && s.Email.ToLower().Contains(txt.ToLower())) ||
                                         (!string.IsNullOrWhiteSpace(s.UserProfile) && s.UserProfile.ToLower().Contains(txt.ToLower()))

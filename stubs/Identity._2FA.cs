@@ -1,0 +1,6 @@
+// Stand-in for the SERP framework, which no registry serves: no member is called.
+namespace SERP.Identity._2FA;
+
+public interface ITwoFactorAuthenticationResolver
+{
+}
