@@ -5,10 +5,14 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Localization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Narwhal.Fe.InfrastructureMvc.Business.Configs;
 using Narwhal.Fe.InfrastructureMvc.Business.Filters;
 using Narwhal.Fe.InfrastructureMvc.Business.Infrastructure;
 using Xunit;
@@ -82,6 +86,19 @@ public class MvcTests
 
         Assert.Contains("An error occurred while processing your request.", page);
         Assert.Contains(logs.Errors, x => x.Contains("boom"));
+    }
+
+    [Fact]
+    public async Task Settings_BindFromConfigurationAndNameTheCultureCookie()
+    {
+        var settings = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["AuthenticationSettings:ExternalScheme"] = "External" })
+            .Build().GetSection(nameof(AuthenticationSettings)).Get<AuthenticationSettings>();
+        Assert.Equal(("External", "SerpIdentity.ApplicationScheme"), (settings.ExternalScheme, settings.ApplicationScheme));
+
+        var context = new DefaultHttpContext();
+        context.Request.Headers.Cookie = "Culture=c=fr|uic=fr";
+        var culture = await new CookieRequestCultureProvider { CookieName = LanguageUiConstants.CultureCookieKey }.DetermineProviderCultureResult(context);
+        Assert.Equal("fr", culture.Cultures.Single().Value);
     }
 
     public sealed class LogSink : ILoggerProvider, ILogger
