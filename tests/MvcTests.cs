@@ -85,7 +85,7 @@ public class MvcTests
         var page = await client.GetStringAsync("probe/throw");
 
         Assert.Contains("An error occurred while processing your request.", page);
-        Assert.Contains(logs.Errors, x => x.Contains("boom"));
+        Assert.Contains(logs.Errors, x => x.Contains("boom") && x.Contains(nameof(InvalidOperationException)));
     }
 
     [Fact]
@@ -109,7 +109,7 @@ public class MvcTests
         public bool IsEnabled(LogLevel logLevel) => logLevel >= LogLevel.Error;
         public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
         {
-            if (IsEnabled(logLevel)) Errors.Enqueue(formatter(state, exception));
+            if (IsEnabled(logLevel)) Errors.Enqueue($"{formatter(state, exception)} {exception}");
         }
         public void Dispose() { }
     }

@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using SERP.Identity.DB.Entities;
 using SERP.Identity.Entities.Enums;
 using SERP.Identity.Models.UserModels;
@@ -139,6 +140,13 @@ public class UserRepositoryTests
         Assert.Equal(2, batch.Count());
         Assert.Equal("changed", (await db.NewRepository().FindAsync(App, added.Id)).UserName);
         Assert.Equal(2, (await db.NewRepository().ListAllAsync(App)).Count());
+
+        var stranger = User("stranger", OtherApp);
+        db.Seed(stranger);
+        var takeover = User("takeover");
+        takeover.Id = stranger.Id;
+        await Assert.ThrowsAsync<DbUpdateException>(() => db.NewRepository().SaveAsync(App, takeover, Actor));
+        Assert.Equal("stranger", (await db.NewRepository().FindAsync(OtherApp, stranger.Id)).UserName);
     }
 
     [Fact]

@@ -162,11 +162,12 @@ namespace Narwhal.Fe.InfrastructureMvc.Business.Authentication
                 }
                 else
                 {
-                    existingUser = await _dbContext.Users.FindAsync(idmUser.Id);
+                    existingUser = await FindUserWithoutCache(applicationId, idmUser.Id);
                 }
 
-                // A non-empty Id that is not found in the database falls through to Add and keeps
-                // the caller's Id.
+                // A non-empty Id that no user visible to this application has falls through to Add
+                // and keeps the caller's Id. When another application's user holds that Id, the
+                // insert fails on the key, so that user is never overwritten.
                 if (existingUser != null)
                 {
                     #region Update

@@ -22,7 +22,7 @@ public class MvcExceptionHandlingFilter : IExceptionFilter
     {
         var actionName = context.RouteData.Values["action"].ToString();
         var exception = context.Exception;
-        _logger.LogError(actionName + exception.Message, exception);
+        _logger.LogError(exception, actionName + exception.Message);
 
         context.ExceptionHandled = true;
         context.Result = new ViewResult { ViewName = "Error" };
