@@ -17,7 +17,7 @@ public class AdminUserAppService : UserAppService
     private readonly UsersManagementDataContext _dbContext;
     private readonly IApplicationRepository _applicationRepository;
 
-    public AdminUserAppService(UsersManagementDataContext dbContext, IApplicationRepository applicationRepository, IUserRepository userRepository, IEnumerable<IUserManageAppAfterDeletedInterceptor> userManageAppAfterSavedInterceptors, IEnumerable<IUserManageAppAfterSavedInterceptor> userManageAppAfterDeletedInterceptors) : base(dbContext, applicationRepository, userRepository, userManageAppAfterSavedInterceptors, userManageAppAfterDeletedInterceptors)
+    public AdminUserAppService(UsersManagementDataContext dbContext, IApplicationRepository applicationRepository, IUserRepository userRepository, IEnumerable<IUserManageAppAfterDeletedInterceptor> userManageAppAfterDeletedInterceptors, IEnumerable<IUserManageAppAfterSavedInterceptor> userManageAppAfterSavedInterceptors) : base(dbContext, applicationRepository, userRepository, userManageAppAfterDeletedInterceptors, userManageAppAfterSavedInterceptors)
     {
         _dbContext = dbContext;
         _applicationRepository = applicationRepository;

@@ -21,7 +21,7 @@ public class AdminUserService : UserService
     private readonly IUserRepository _userRepository;
 
     public AdminUserService(IUserRepository userRepository,
-        IUserMapRoleService userMapRoleRepository,
+        IUserMapRoleService userMapRoleService,
         IUserAppService userAppService,
         IAspNetUserLoginRepository aspNetUserLoginRepository,
         ITwoFactorAuthenticationResolver twoFactorAuthenticationResolver,
@@ -30,7 +30,7 @@ public class AdminUserService : UserService
         IEnumerable<IUserAfterSavedInterceptor> userAfterSavedInterceptors,
         IConfiguration configuration,
         ILogger<UserService> logger)
-        : base(userRepository, userMapRoleRepository, userAppService,
+        : base(userRepository, userMapRoleService, userAppService,
             aspNetUserLoginRepository,
             twoFactorAuthenticationResolver,
             userBeforeSaveInterceptors,
