@@ -98,9 +98,7 @@ namespace Narwhal.Fe.InfrastructureMvc.Business.Authentication
             var paged = await query.GetIdsPagedAsync(q.CurrentPage ??= 1, q.PageSize ??= 20, orderBy);
             // Only ids are paged in the database. Each user on the page is then loaded through
             // FindAsync, so it is served from or added to the cache one id at a time.
-            var res = new Pagination<IdmUser>(await paged.Content.SelectAsync(async x => await FindAsync(applicationId, x)), paged.TotalRecords, paged.CurrentPage, paged.PageSize);
-
-            return res;
+            return new Pagination<IdmUser>(await paged.Content.SelectAsync(async x => await FindAsync(applicationId, x)), paged.TotalRecords, paged.CurrentPage, paged.PageSize);
 
         }
 
@@ -263,8 +261,7 @@ namespace Narwhal.Fe.InfrastructureMvc.Business.Authentication
             {
                 var cacheKey = BuildCacheKey(applicationId, userId);
                 // On a cache miss the user is loaded from the database and stored under the key.
-                var res = await _cacheService.GetOrCreate(cacheKey, async () => await FindUserWithoutCache(applicationId, userId));
-                return res;
+                return await _cacheService.GetOrCreate(cacheKey, async () => await FindUserWithoutCache(applicationId, userId));
             }
         }
 
@@ -418,14 +415,12 @@ namespace Narwhal.Fe.InfrastructureMvc.Business.Authentication
         {
             var usersInApp = await _dbContext.UserApplications.Where(x => x.AppId == applicationId).Select(x => x.UserId).ToListAsync();
 
-            var dbUser = await _dbContext.Users
+            return await _dbContext.Users
                         .Where(u => u.ApplicationId.Equals(applicationId) || 
                                      (usersInApp.Any() && usersInApp.Contains(u.Id)) ||
                                      u.IsSuperUser == true)
                         .Where(u => u.UserName == username)
                         .FirstOrDefaultAsync();
-
-            return dbUser;
         }
 
 

@@ -31,10 +31,7 @@ public class AdminNavigationService : IAdminNavigationService
     /// </summary>
     public virtual Task<IEnumerable<NavigationModel>> ListAllNavigations()
     {
-        List<IFrontendSetting> pageList = FrontendSettings.ToList();
-        List<IGroupFrontendSetting> groupList = GroupFrontendSettings.ToList();
-
-        return Task.FromResult<IEnumerable<NavigationModel>>(pageList.Where(x => x.IsInMainSidebar)
+        return Task.FromResult<IEnumerable<NavigationModel>>(FrontendSettings.Where(x => x.IsInMainSidebar)
             .GroupBy(setting => setting.GroupCode).Select(group => new NavigationModel
             {
                 Code = group.Key,
