@@ -57,18 +57,18 @@ public class AdminNavigationService : IAdminNavigationService
     {
         // Sorting by parent code first means the entries processed earliest decide which entries
         // get absorbed as children. Changing this sort changes which entries become roots.
-        List<BsdNavigation> serNavigations = bsdNavs.OrderBy(x => x.ParentCode).ThenBy(x => x.Order).ToList();
+        List<BsdNavigation> sortedNavigations = bsdNavs.OrderBy(x => x.ParentCode).ThenBy(x => x.Order).ToList();
 
         var resultNavigations = new List<NavigationModel>();
         var assignedNavCodes = new List<string>();
-        foreach (var nav in serNavigations)
+        foreach (var nav in sortedNavigations)
         {
             if (assignedNavCodes.Contains(nav.Code))
             {
                 continue;
             }
             var root = nav.AutoMap<BsdNavigation, NavigationModel>();
-            var childNavigations = serNavigations.Where(x => x.ParentCode == nav.Code).OrderBy(x => x.Order)
+            var childNavigations = sortedNavigations.Where(x => x.ParentCode == nav.Code).OrderBy(x => x.Order)
                 .Select(x =>
                 {
                     // This sets IsActive on the source entry before mapping, so the mapped child
