@@ -24,10 +24,10 @@ public class InputValidationActionFilter : IActionFilter
         {
             // Each error is keyed by its field, and a field's later errors by the field and "#n",
             // so no key is null and no two collide.
-            var errors = context.ModelState.SelectMany(m => m.Value.Errors.Select((v, i) => (Key: i == 0 ? m.Key : $"{m.Key}#{i}", v.ErrorMessage)))?.ToDictionary(v => v.Key, v => v.ErrorMessage);
+            var errors = context.ModelState.SelectMany(m => m.Value.Errors.Select((v, i) => (Key: i == 0 ? m.Key : $"{m.Key}#{i}", v.ErrorMessage))).ToDictionary(v => v.Key, v => v.ErrorMessage);
             // The first entry's key (its field) is passed as the error's leading value. When there
             // are no entries, that key is null.
-            context.Result = ResponseUtils.CreateErrorResult(Code.BadRequest, errors?.FirstOrDefault().Key, errors);
+            context.Result = ResponseUtils.CreateErrorResult(Code.BadRequest, errors.FirstOrDefault().Key, errors);
             context.HttpContext.Response.StatusCode = 400;
         }
     }
